@@ -1,19 +1,19 @@
 using System.Threading.Tasks;
 using System;
 using System.Windows.Input;
-using TzxMemProLocalServerLib.AccessGateDeviceManagerment;
-using TzxMemProLocalServerLib.BellDeviceManagement;
-using TzxMemProLocalServerLib.Modules.AudioManager;
-using TzxMemProLocalServerLib.Modules.EmpMcbManagement;
-using TzxMemProLocalServerLib.Modules.ItemRulesManagement;
-using TzxMemProLocalServerLib.ServerWorkManagment;
-using TzxDatabaseEntityFunction.BLL.BaseDataManagement;
-using TzxDatabaseEntityFunction.BLL.BillsManagement;
-using TzxDatabaseEntityFunction.BLL.WebUploadRecordManagement;
-using TzxDatabaseEntityFunction.Common;
-using TzxMemProLocalServerLib.ShopManagement;
-using TzxMemProLocalServerLib.StaticVariables;
-using TzxMemProLocalServerLib.VendingMachineDevice;
+using ZenrarenMemProLocalServerLib.AccessGateDeviceManagerment;
+using ZenrarenMemProLocalServerLib.BellDeviceManagement;
+using ZenrarenMemProLocalServerLib.Modules.AudioManager;
+using ZenrarenMemProLocalServerLib.Modules.EmpMcbManagement;
+using ZenrarenMemProLocalServerLib.Modules.ItemRulesManagement;
+using ZenrarenMemProLocalServerLib.ServerWorkManagment;
+using ZenrarenDatabaseEntityFunction.BLL.BaseDataManagement;
+using ZenrarenDatabaseEntityFunction.BLL.BillsManagement;
+using ZenrarenDatabaseEntityFunction.BLL.WebUploadRecordManagement;
+using ZenrarenDatabaseEntityFunction.Common;
+using ZenrarenMemProLocalServerLib.ShopManagement;
+using ZenrarenMemProLocalServerLib.StaticVariables;
+using ZenrarenMemProLocalServerLib.VendingMachineDevice;
 
 namespace DraneTix.Common
 {
@@ -45,7 +45,7 @@ namespace DraneTix.Common
                 {
                     //初始化报铃设备
                     BellDeviceManager.InitBellDevice();
-                    TZXCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
+                    ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
                         "检查报铃设备配置[检测到启用][初始化成功]");
                 }
                 else
@@ -54,7 +54,7 @@ namespace DraneTix.Common
                     // enabled; a non-empty message is not logged here.
                     if (string.IsNullOrEmpty(errMsg))
                     {
-                        TZXCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
+                        ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
                             "检查报铃设备配置[没有检测到启用]");
                     }
                 }
@@ -77,7 +77,7 @@ namespace DraneTix.Common
                 if ((hasInitDb))
                 {
                     PublicVariables.CurrentServerWorkUserDic = ServerWorkManager.GetServerRuleWorkDicDB();
-                    TZXCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
+                    ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
                         "从数据库中加载 员工工作状态表[完成]");
                 }
                 else
@@ -88,7 +88,7 @@ namespace DraneTix.Common
                 ShopManager.GetShopInfoForWebApi();
             }
 
-            TZXCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
+            ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
                                 "取打卡信息watcher线程[启动]");
             // Fire-and-forget: exceptions in this task are not observed and the method does not
             // wait for it.
@@ -98,7 +98,7 @@ namespace DraneTix.Common
             });
             try
             {
-                TZXCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
+                ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
                                     "上播码记录定时删表线程[启动]");
                 Task.Factory.StartNew(() =>
                 {
@@ -227,7 +227,7 @@ namespace DraneTix.Common
             {
                 await Task.Delay(200);
                 // Pumps the dispatcher queue so a UI thread stays responsive while it waits.
-                TzxMemProLocalServerLib.Common.DispatcherHelper.DoEvents();
+                ZenrarenMemProLocalServerLib.Common.DispatcherHelper.DoEvents();
                 bool isStarted = MySqlDataBaseHelper.CheckMySqlRunStatus();
                 if (isStarted)
                 {
@@ -242,7 +242,7 @@ namespace DraneTix.Common
             // so InitDataTask can still run all steps later.
             if (!HasInitDataForDB)
             {
-                TZXCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager), "SetDatabaseInit[启动]");
+                ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager), "SetDatabaseInit[启动]");
                 InitData();
             }
         }

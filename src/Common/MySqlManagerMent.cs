@@ -1,6 +1,6 @@
 using System;
-using TzxDatabaseEntityFunction.Common;
-using TzxDatabaseEntityFunction.ConfigManagment;
+using ZenrarenDatabaseEntityFunction.Common;
+using ZenrarenDatabaseEntityFunction.ConfigManagment;
 
 namespace DraneTix.Common
 {

@@ -1,6 +1,6 @@
 using System.Threading;
-using TzxDatabaseEntityFunction.VersionManager;
-using TzxMemProLocalServerLib.StaticVariables;
+using ZenrarenDatabaseEntityFunction.VersionManager;
+using ZenrarenMemProLocalServerLib.StaticVariables;
 
 namespace DraneTix.Common
 {

@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using ZenrarenCustomControls.UI.TextBoxs;
-using ZenrarenCustomControls.UI.Buttons;
 using System.Windows.Documents;
 using System.Windows.Shapes;
 using System.Net.Sockets;
@@ -18,9 +16,6 @@ using System.Xaml;
 using ZENRARENCommonFunction.Common;
 using Microsoft.Win32;
 using ZenrarenCustomControls.UI;
-using ZenrarenCustomControls.UI.Buttons;
-using ZenrarenCustomControls.UI.TextBoxs;
-using ZenrarenCustomControls.UI.ComboBoxs;
 using ZenrarenControlComponentLib;
 using ZenrarenControlComponentLib.Windows.Setting;
 using DraneTix.Views;
@@ -83,7 +78,7 @@ namespace DraneTix.Views
 
             // A fixed host is pinged with a 1000 ms timeout. Validation, the device update and the
             // ini writes run only when that ping succeeds.
-            string host = "192.168.122.135";
+            string host = System.Configuration.ConfigurationManager.AppSettings["BellDeviceHost"];
             int timeout = 1000;
             PingReply result = pingSender.Send(host, timeout);
             if (result.Status == IPStatus.Success)

@@ -247,6 +247,7 @@ namespace DraneTix.Views
 			// That file is first overwritten on disk and then uploaded.
 			this.dataBackupModel.LocalVersion = this.dataBackupModel.CloudVersion;
 			string value = JsonConvert.SerializeObject(this.dataBackupModel);
+			Directory.CreateDirectory(CloudDataView.GetSoftwareVersionPath());
 			string text = Path.Combine(CloudDataView.GetSoftwareVersionPath(), "BossVersion.json");
 			// Encoding.Default is the system ANSI code page, not UTF-8. The false argument
 			// truncates any existing file.

@@ -16,7 +16,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
 using ZENRARENCommonFunction.Log;
 using ZenrarenControlComponentLib.Controls.Buttons;
 using ZenrarenControlComponentLib.Template;
@@ -308,7 +307,7 @@ namespace DraneTix.Views
             var _Status = EfConstantHelper.GetInitDBStatus();
 
             //一直检测，知道得到DB状态
-            MySqlDataBaseHelper.CheckMySqlRunStatus();
+            CheckDbStatus();
 
             var _DBPath = EfConstantHelper.GetDBPath();
 

@@ -1,27 +1,22 @@
 using System;
 using System.Collections.Generic;
-using TzxDatabaseEntityFunction.Common;
-using TzxDatabaseEntityFunction.EntityProvider;
-using TzxDatabaseEntityFunction.Entitys;
-using TzxDatabaseEntityFunction.BLL.WebUploadRecordManagement;
-using TZXCommonFunction.Core;
+using ZenrarenDatabaseEntityFunction.Common;
+using ZenrarenDatabaseEntityFunction.BLL.WebUploadRecordManagement;
+using ZENRARENCommonFunction.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Windows;
-using TzxDatabaseEntityFunction.Entitys.KeyValue;
-using TzxDatabaseEntityFunction.BLL.BasicDataManagement;
-using TzxDatabaseEntityFunction.BLL.Common;
 using System.Diagnostics;
-using TzxControlComponentLib.Windows.Public;
+using ZenrarenControlComponentLib.Windows.Public;
 using System.Timers;
-using TzxDatabaseEntityFunction.BLL.SystemManagement;
+using ZenrarenDatabaseEntityFunction.BLL.SystemManagement;
 
 namespace DraneTix.Views
 {
     /// <summary>
     /// QueryEditView.xaml 的交互逻辑
     /// </summary>
-    public partial class QueryEditView : TzxControlComponentLib.Template.WindowBase
+    public partial class QueryEditView : ZenrarenControlComponentLib.Template.WindowBase
     {
         public QueryEditView()
         {
@@ -54,31 +49,17 @@ namespace DraneTix.Views
             // Blank input is ignored, so the previous result stays on screen.
             if (!string.IsNullOrWhiteSpace(script))
             {
-                string error = TZXCommonFunction.Common.CEncoder.Decode(script);
+                string error = ZENRARENCommonFunction.Common.CEncoder.Decode(script);
                 tbxResult.Text = error;
             }
         }
 
         /// <summary>
-        /// The host is always localhost; only the path changes with the environment. An environment
-        /// not named in the switch gets the bare host with no site path.
+        /// 网站地址，见 EnvironmentHelper.GetWebURLAddress
         /// </summary>
         public static string GetWebURLAddress()
         {
-            string url = "http://localhost";
-            switch (TzxDatabaseEntityFunction.Common.EnvironmentHelper.CurrentEnvironment)
-            {
-                case TzxDatabaseEntityFunction.Common.EnvironmentType.Debug:
-                    url += "/XYWebServer";
-                    break;
-                case TzxDatabaseEntityFunction.Common.EnvironmentType.Prerelease:
-                    url += "/XYWebServer_PRE";
-                    break;
-                case TzxDatabaseEntityFunction.Common.EnvironmentType.Release:
-                    url += "/XYWebServer_V3.1";
-                    break;
-            }
-            return url;
+            return EnvironmentHelper.GetWebURLAddress();
         }
 
         /// <summary>
@@ -90,7 +71,7 @@ namespace DraneTix.Views
         {
             List<string> billnos = new List<string>();
             string url = GetWebURLAddress();
-            TzxDatabaseEntityFunction.sys_shop_reg_info reginfo = SoftShopManagement.Instance.GetShopInfoModel();
+            ZenrarenDatabaseEntityFunction.sys_shop_reg_info reginfo = SoftShopManagement.Instance.GetShopInfoModel();
             // Without a registered shop number the query URL cannot be built, so the click ends
             // without touching the result box.
             if (reginfo == null || string.IsNullOrEmpty(reginfo.v_shop_no))

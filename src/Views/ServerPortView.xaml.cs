@@ -2,19 +2,18 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using TzxDatabaseEntityFunction.Common;
-using TzxDatabaseEntityFunction.EntityProvider;
-using TzxDatabaseEntityFunction.VersionManager;
-using TzxControlComponentLib.Windows.Public;
-using TzxDatabaseEntityFunction.BLL.SystemManagement;
-using TzxMemProLocalServerLib.StaticVariables;
+using ZenrarenDatabaseEntityFunction.Common;
+using ZenrarenDatabaseEntityFunction.VersionManager;
+using ZenrarenControlComponentLib.Windows.Public;
+using ZenrarenDatabaseEntityFunction.BLL.SystemManagement;
+using ZenrarenMemProLocalServerLib.StaticVariables;
 
 namespace DraneTix.Views
 {
     /// <summary>
     /// ServerPortView.xaml 的交互逻辑
     /// </summary>
-    public partial class ServerPortView : TzxControlComponentLib.Template.WindowBase
+    public partial class ServerPortView : ZenrarenControlComponentLib.Template.WindowBase
     {
         public ServerPortView()
         {
