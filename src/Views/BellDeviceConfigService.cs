@@ -76,7 +76,7 @@ namespace DraneTix.Views
         {
             Ping pingSender = new Ping();
 
-            // A fixed host is pinged with a 1000 ms timeout. Validation, the device update and the
+            // The host of the setting BellDeviceHost is pinged with a 1000 ms timeout. Validation, the device update and the
             // ini writes run only when that ping succeeds.
             string host = System.Configuration.ConfigurationManager.AppSettings["BellDeviceHost"];
             int timeout = 1000;

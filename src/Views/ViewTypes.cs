@@ -46,6 +46,11 @@ namespace DraneTix.Views
             Write(value.ToString());
         }
 
+        public override void Write(char[] buffer, int index, int count)
+        {
+            Write(new string(buffer, index, count));
+        }
+
         public override void Write(string value)
         {
             _TextBox.Dispatcher.BeginInvoke(new Action(() =>
