@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
@@ -23,6 +24,16 @@ namespace DraneTix.Views
             bool running = MySqlDataBaseHelper.CheckMySqlRunStatus();
             lbDBStatus.Content = running ? "数据库状态：运行中" : "数据库状态：未运行";
             lbDBStatus.Foreground = running ? Brushes.Green : Brushes.Red;
+        }
+
+        /// <summary>
+        /// Closing only hides the window, so the settings and the maintenance tools can be shown
+        /// again; Hidden, not Collapsed, so a second launch still brings it forward.
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            Visibility = Visibility.Hidden;
+            e.Cancel = true;
         }
 
         private void btnMaintain_Click(object sender, RoutedEventArgs e)
