@@ -26,13 +26,13 @@ namespace DraneTix.Common
 
         #region 初始化所有设备数据
         /// <summary>
-        /// Set before the work runs, so a second call returns at once even if the first one failed;
-        /// reset it only if a rerun is wanted.
+        /// Set before the work runs, so a second call returns at once; reset when InitData throws,
+        /// so a later call runs it again.
         /// </summary>
         public static bool HasInitDataForDB = false;
 
         /// <summary>
-        /// Exceptions from bell setup are swallowed, but gate, vending and work-state loading sit
+        /// Exceptions from bell setup are logged, but gate, vending and work-state loading sit
         /// outside that try and can throw to the caller.
         /// </summary>
         private static void InitData()
@@ -51,17 +51,24 @@ namespace DraneTix.Common
                 else
                 {
                     // A false result with an empty message means the bell device is simply not
-                    // enabled; a non-empty message is not logged here.
+                    // enabled; a non-empty message is the error of the check.
                     if (string.IsNullOrEmpty(errMsg))
                     {
                         ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
                             "检查报铃设备配置[没有检测到启用]");
                     }
+                    else
+                    {
+                        ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
+                            "检查报铃设备配置[失败]" + errMsg);
+                    }
                 }
                 Console.WriteLine(@"初始化设备配置[结束]");
             }
-            catch
+            catch (Exception ex)
             {
+                ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
+                    "初始化报铃设备[异常]" + ex.Message);
             }
             // Gate and vending setup run even when bell setup threw.
             AccessGateDeviceManager.InitAccessGateDevice();
@@ -140,8 +147,11 @@ namespace DraneTix.Common
                 //添加延迟，这样可以防止多台设备在同一时间访问同一个代码，在扣点这些地方照成多次重复扣点
                 await Task.Delay(2000);
             }
-            catch
+            catch (Exception ex)
             {
+                HasInitDataForDB = false;
+                ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),
+                    "初始化设备数据[异常]" + ex.Message);
             }
 
             // Each step has its own try so one failure does not stop the rest; the order below is

@@ -76,12 +76,14 @@ namespace DraneTix.Views
         {
             Ping pingSender = new Ping();
 
-            // The host of the setting BellDeviceHost is pinged with a 1000 ms timeout. Validation, the device update and the
-            // ini writes run only when that ping succeeds.
-            string host = System.Configuration.ConfigurationManager.AppSettings["BellDeviceHost"];
+            // The entered cabinet address is pinged with a 1000 ms timeout. Validation, the device
+            // update and the ini writes run only when that ping succeeds; an address that IPCheck
+            // refuses is not pinged, and saveInfo reports it.
+            string host = textBoxJZ.InputValue.Trim();
             int timeout = 1000;
-            PingReply result = pingSender.Send(host, timeout);
-            if (result.Status == IPStatus.Success)
+            PingReply result = IPCheck(host) ? pingSender.Send(host, timeout) : null;
+            pingSender.Dispose();
+            if (result == null || result.Status == IPStatus.Success)
             {
                 saveInfo();
             }

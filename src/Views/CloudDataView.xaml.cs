@@ -238,6 +238,10 @@ namespace DraneTix.Views
 			{
 				return;
 			}
+			if (this.dataBackupModel == null)
+			{
+				this.dataBackupModel = new DataBaseBackupModel();
+			}
 			this.dataBackupModel.CleintVersion = PublicVariables.VersionManage.CurrentVersion;
 			if (this.dataBackupModel == null || string.IsNullOrEmpty(this.dataBackupModel.CloudVersion))
 			{
@@ -346,7 +350,7 @@ namespace DraneTix.Views
 					}
 					// The completion handler is assigned before ExecRestoreDB starts, so the
 					// result reaches this window. It is a single static slot, and each restore
-					// replaces the previous handler.
+					// replaces the previous handler; OnRestoreCompleted clears it.
 					MySqlDataBaseHelper.RevertDBCallBackHandle = new MySqlDataBaseHelper.RevertCallBackDelegate(this.OnRestoreCompleted);
 					MySqlDataBaseHelper.ExecRestoreDB(text2);
 				}
@@ -356,6 +360,8 @@ namespace DraneTix.Views
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnRestoreCompleted(bool success)
 		{
+			// The handler is cleared, so the static slot keeps no closed window.
+			MySqlDataBaseHelper.RevertDBCallBackHandle = null;
 			// The restore result can arrive on another thread, so it is marshalled to this
 			// window's dispatcher.
 			base.Dispatcher.BeginInvoke(new Action(delegate()

@@ -222,6 +222,9 @@ namespace DraneTix.Views
                 // Kept so the dispatcher callback below can still read the message after the catch
                 // block has ended.
                 _RunException = exception;
+                // The failed host is dropped, so the next start or restart creates a new one.
+                _ServiceHost?.Abort();
+                _ServiceHost = null;
                 try
                 {
                     // Queued rather than run inline so the modal dialogs do not block the caller;

@@ -488,7 +488,6 @@ namespace DraneTix.Views
         private void btnRepairTable_Click(object sender, RoutedEventArgs e)
         {
             string logStr = ZenrarenDatabaseEntityFunction.Common.LocalDatabaseHelper.ScanLoaclDatabaseAndTable();
-            logStr="数据库修复成功！";
             MessageAlert msg = new MessageAlert(0, "提示", logStr);
             msg.ShowDialog();
         }
@@ -525,9 +524,11 @@ namespace DraneTix.Views
                 msgWindow.ShowDialog();
                 if (msgWindow.YesBtnSelected)
                 {
-                    // The upload runs synchronously on the UI thread. The mask is hidden again
-                    // only after the call and its message box have returned.
+                    // The upload runs synchronously on the UI thread, so the dispatcher is pumped
+                    // once to draw the mask first. The mask is hidden again only after the call and
+                    // its message box have returned.
                     loadingMask.Visibility = Visibility.Visible;
+                    ZenrarenMemProLocalServerLib.Common.DispatcherHelper.DoEvents();
                     // The number 31 is passed as it stands to loadBatchUploadData. A false result
                     // is reported as a parse error.
                     if (ZenrarenScsyndataLibrary.API.BatchUploadManager.APIBatchUploadData.loadBatchUploadData(31))

@@ -24,9 +24,8 @@ namespace DraneTix.Views
         { 
             decimal port = tzxTxbPort.InputValue;
             // Both bounds are exclusive, so 1000 and 65535 are rejected and 1001 through 65534 are
-            // accepted. The value is decimal, so a fraction such as 1500.5 passes this check as
-            // well.
-            if (port >= 65535 || port <= 1000)
+            // accepted. The value is decimal, so a fraction such as 1500.5 is rejected as well.
+            if (port >= 65535 || port <= 1000 || port != decimal.Truncate(port))
             {
                 Window msg = new MessageAlert(MessageAlertType.AlertInfo, "系统提示", "请输入大于1000，小于65535的整数值");
                 msg.Owner = this;

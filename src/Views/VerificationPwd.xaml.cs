@@ -118,6 +118,14 @@ namespace DraneTix.Views
                     MessageBox.Show("已清除频繁解锁密码！");
                     this.Close();
                 }
+                else
+                {
+                    MessageBox.Show("清除频繁解锁密码失败！");
+                }
+            }
+            else
+            {
+                MessageBox.Show(this.m_str_pwd_title_name + "输入错误！");
             }
         }
     }

@@ -27,6 +27,7 @@ namespace DraneTix.Views.RepairView
                     Owner = this
                 };
                 msg1.ShowDialog();
+                return;
             }
 
             string oldStatusName = "";
