@@ -7,18 +7,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Windows.Documents;
-using System.Windows.Shapes;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.IO;
-using System.Net;
-using System.Xaml;
 using ZENRARENCommonFunction.Common;
 using Microsoft.Win32;
 using ZenrarenCustomControls.UI;
 using ZenrarenControlComponentLib;
 using ZenrarenControlComponentLib.Windows.Setting;
-using DraneTix.Views;
 
 namespace DraneTix.Views
 {
@@ -28,7 +24,7 @@ namespace DraneTix.Views
     public partial class BellDeviceConfig : ZenrarenControlComponentLib.Template.WindowBase
     {
         string iniPath =  DAndOConfig.SourceDataConfigPath;
-        IniFileManager iniManger;
+        IniFileManager iniManager;
         public BellDeviceConfig()
         {
             this.InitializeComponent();
@@ -89,9 +85,9 @@ namespace DraneTix.Views
             }
             else
             {
-                Window owner = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "提示", "请检查IP地址是否与本电脑在统一网段?");
-                owner.Owner = this;
-                owner.ShowDialog();
+                Window msg = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "提示", "请检查IP地址是否与本电脑在统一网段?");
+                msg.Owner = this;
+                msg.ShowDialog();
 
             }
         }
@@ -106,9 +102,9 @@ namespace DraneTix.Views
             string jzNum = textBoxJZ.InputValue.Trim();
             if (!IPCheck(jzNum))
             {
-                Window owner = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "警告", "请输入机柜的有效IP地址(例3.1.1.1)");
-                owner.Owner = this;
-                owner.ShowDialog();
+                Window msg = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "警告", "请输入机柜的有效IP地址(例3.1.1.1)");
+                msg.Owner = this;
+                msg.ShowDialog();
                 this.textBoxJZ.Focus();
                 return;
 
@@ -116,40 +112,40 @@ namespace DraneTix.Views
             string ymNum =textBoxYM.InputValue.Trim();
             if (!IPCheck(ymNum))
             {
-                Window owner = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "警告", "请输入室源数据采集区（子网段）IP地址");
-                owner.Owner = this;
-                owner.ShowDialog();
+                Window msg = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "警告", "请输入室源数据采集区（子网段）IP地址");
+                msg.Owner = this;
+                msg.ShowDialog();
                 this.textBoxYM.Focus();
                 return;
             }
             string wgNum = textBoxWG.InputValue.Trim();
             if (!IPCheck(wgNum))
             {
-                Window owner = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "警告", "请输入接收机外部通讯网网关");
-                owner.Owner = this;
-                owner.ShowDialog();
+                Window msg = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "警告", "请输入接收机外部通讯网网关");
+                msg.Owner = this;
+                msg.ShowDialog();
                 this.textBoxWG.Focus();
                 return;
             }
             string fwqNum = textBoxFWQ.InputValue.Trim();
             if (!IPCheck(fwqNum))
             {
-                Window owner = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "警告", "请输入面板服务器IP地址");
-                owner.Owner = this;
-                owner.ShowDialog();
+                Window msg = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "警告", "请输入面板服务器IP地址");
+                msg.Owner = this;
+                msg.ShowDialog();
                 this.textBoxFWQ.Focus();
                 return;
             }
             // The list order is the field order sent to the device: cabinet, subnet, gateway,
             // server, port, serial number.
             List<string> list = new List<string>();
-            jzNum = jzNum.Replace(".", "\r"); ;
+            jzNum = jzNum.Replace(".", "\r");
             list.Add(jzNum);
-            ymNum = ymNum.Replace(".", "\r"); ;
+            ymNum = ymNum.Replace(".", "\r");
             list.Add(ymNum);
-            wgNum = wgNum.Replace(".", "\r"); ;
+            wgNum = wgNum.Replace(".", "\r");
             list.Add(wgNum);
-            fwqNum = fwqNum.Replace(".", "\r"); ;
+            fwqNum = fwqNum.Replace(".", "\r");
             list.Add(fwqNum);
             list.Add(textBoxFWQPort.InputValue.ToString());
             list.Add(DAndOConfig.BellSerailNum);
@@ -166,21 +162,21 @@ namespace DraneTix.Views
             // saved settings stay unchanged.
             if (rstValue == 1)
             {
-                iniManger.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.JZSection, this.textBoxJZ.Text.Trim());
-                iniManger.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.YMSection, this.textBoxYM.Text.Trim());
-                iniManger.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.WGSection, this.textBoxWG.Text.Trim());
-                iniManger.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.FWQSection, this.textBoxFWQ.Text.Trim());
-                iniManger.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.FWQPortSection, this.textBoxFWQPort.Text.Trim());
-                Window owner = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "提示", "保存成功");
-                owner.Owner = this;
-                owner.ShowDialog();
+                iniManager.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.JZSection, this.textBoxJZ.Text.Trim());
+                iniManager.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.YMSection, this.textBoxYM.Text.Trim());
+                iniManager.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.WGSection, this.textBoxWG.Text.Trim());
+                iniManager.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.FWQSection, this.textBoxFWQ.Text.Trim());
+                iniManager.iniWriteValue(DAndOConfig.NetWorkSection, DAndOConfig.FWQPortSection, this.textBoxFWQPort.Text.Trim());
+                Window msg = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "提示", "保存成功");
+                msg.Owner = this;
+                msg.ShowDialog();
                 this.textBoxFWQ.Focus();
             }
             else
             {
-                Window owner = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "提示", "保存失败");
-                owner.Owner = this;
-                owner.ShowDialog();
+                Window msg = new ZenrarenControlComponentLib.Windows.Public.MessageAlert(ZenrarenControlComponentLib.Windows.Public.MessageAlert.MessageAlertType.CSAlertInfo, "提示", "保存失败");
+                msg.Owner = this;
+                msg.ShowDialog();
                 this.textBoxFWQ.Focus();
             }
         }
@@ -207,38 +203,38 @@ namespace DraneTix.Views
 
             // Values read from the ini file are applied after the local-address defaults, so a
             // stored, non-empty value overrides them.
-            iniManger = new IniFileManager(iniPath);
-            String jz = iniManger.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.JZSection);
+            iniManager = new IniFileManager(iniPath);
+            String jz = iniManager.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.JZSection);
             if (!string.IsNullOrEmpty(jz))
             {
                 this.textBoxJZ.Text = jz;
             }
 
-            String ym = iniManger.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.YMSection);
+            String ym = iniManager.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.YMSection);
             if (!string.IsNullOrEmpty(ym))
             {
                 this.textBoxYM.Text = ym;
             }
 
-            String wg = iniManger.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.WGSection);
+            String wg = iniManager.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.WGSection);
             if (!string.IsNullOrEmpty(wg))
             {
                 this.textBoxWG.Text = wg;
             }
 
-            string fwq = iniManger.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.FWQSection);
+            string fwq = iniManager.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.FWQSection);
             if (!string.IsNullOrEmpty(fwq))
             {
                 this.textBoxFWQ.Text = fwq;
             }
 
-            string fwqPort = iniManger.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.FWQPortSection);
+            string fwqPort = iniManager.iniReadValue(DAndOConfig.NetWorkSection, DAndOConfig.FWQPortSection);
             if (!string.IsNullOrEmpty(fwqPort))
             {
                 this.textBoxFWQPort.Text = fwqPort;
             }
 
-            string strType = iniManger.iniReadValue(DAndOConfig.DownloadTypeSection, DAndOConfig.DownloadTypeIndex);
+            string strType = iniManager.iniReadValue(DAndOConfig.DownloadTypeSection, DAndOConfig.DownloadTypeIndex);
             // Only an exact match with FPSConnectType selects index 1. A missing or unknown value
             // falls back to index 0.
             if (!string.IsNullOrEmpty(strType) && strType == DAndOConfig.FPSConnectType)
@@ -267,7 +263,7 @@ namespace DraneTix.Views
                 {
                     // The first IPv4 entry in the host's address list is returned. If there is
                     // none, the fixed address at the end is used.
-                    if (_IPAddress.AddressFamily.ToString() == "InterNetwork")
+                    if (_IPAddress.AddressFamily == AddressFamily.InterNetwork)
                     {
                         return _IPAddress.MapToIPv4().ToString();
                     }
@@ -289,19 +285,19 @@ namespace DraneTix.Views
             }
             // The ini manager is created here if needed, because the selection handler can run
             // before Window_Loaded has created it.
-            if (iniManger == null)
+            if (iniManager == null)
             {
-                iniManger = new IniFileManager(iniPath);
+                iniManager = new IniFileManager(iniPath);
 
             }
             // An index of -1 writes nothing.
             if (this.ZenrarenComboBoxDownloadType.SelectedIndex == 1)
             {
-                iniManger.iniWriteValue(DAndOConfig.DownloadTypeSection, DAndOConfig.DownloadTypeIndex, DAndOConfig.FPSConnectType);
+                iniManager.iniWriteValue(DAndOConfig.DownloadTypeSection, DAndOConfig.DownloadTypeIndex, DAndOConfig.FPSConnectType);
             }
             if (this.ZenrarenComboBoxDownloadType.SelectedIndex == 0)
             {
-                iniManger.iniWriteValue(DAndOConfig.DownloadTypeSection, DAndOConfig.DownloadTypeIndex, DAndOConfig.SourceDownloadType);
+                iniManager.iniWriteValue(DAndOConfig.DownloadTypeSection, DAndOConfig.DownloadTypeIndex, DAndOConfig.SourceDownloadType);
             }
         }
 
