@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Threading;
@@ -29,7 +28,6 @@ namespace DraneTix.Views
 		/// data versions, and downloads, restores or records a version. The Loaded handler closes
 		/// it again for any shop that is not a single head-office shop.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public CloudDataView()
 		{
 			// Empty until LoadCloudData finds at least one cloud backup. It is the upload folder
@@ -40,12 +38,10 @@ namespace DraneTix.Views
 
 		public OSSFileInfo SelectedOSSFileInfo
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.selectedOSSFileInfo;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				this.selectedOSSFileInfo = value;
@@ -53,7 +49,6 @@ namespace DraneTix.Views
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadCloudData()
 		{
 			sys_shop_reg_info shopInfoModel = SoftShopManagement.Instance.GetShopInfoModel();
@@ -62,21 +57,13 @@ namespace DraneTix.Views
 				// The key prefix ends in the current time to the second, e.g.
 				// "E1/S1/data/20240102030405", so the listing depends on how the storage service
 				// matches that prefix.
-				string text = DateTime.Now.ToString("yyyyMMddHHmmss");
-				string key_prefix = string.Concat(new string[]
-				{
-					shopInfoModel.v_enterprise_id,
-					"/",
-					shopInfoModel.v_shop_no,
-					"/data/",
-					text
-				});
+				string key_prefix = shopInfoModel.v_enterprise_id + "/" + shopInfoModel.v_shop_no + "/data/" + DateTime.Now.ToString("yyyyMMddHHmmss");
 				// Asks for at most 10 entries.
-				List<OSSFileInfo> oSSFiles = OSSClientHelper.GetOSSFiles(10, key_prefix);
+				List<OSSFileInfo> ossFiles = OSSClientHelper.GetOSSFiles(10, key_prefix);
                 // The collection is replaced before the empty check, so an empty or null result
                 // still clears the grid.
-                OSSFileInfos = new System.Collections.ObjectModel.ObservableCollection<OSSFileInfo>(oSSFiles);
-				if (oSSFiles == null || oSSFiles.Count == 0)
+                OSSFileInfos = new System.Collections.ObjectModel.ObservableCollection<OSSFileInfo>(ossFiles);
+				if (ossFiles == null || ossFiles.Count == 0)
 				{
 					MessageAlert messageAlert = new MessageAlert(0, "提示", "获取到的历史数据为空！");
 					messageAlert.Owner = this;
@@ -98,7 +85,6 @@ namespace DraneTix.Views
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void CloudDataView_Loaded(object sender, RoutedEventArgs e)
 		{
 			sys_shop_reg_info shopInfoModel = SoftShopManagement.Instance.GetShopInfoModel();
@@ -112,8 +98,8 @@ namespace DraneTix.Views
 			}
 			// A count of 2 means multi-shop and is refused. Every other value except 1 is refused
 			// as well, including the 0 returned when the registration code cannot be read.
-			int num = this.GetBranchShopCount(shopInfoModel);
-			if (num == 2)
+			int branchShopCount = this.GetBranchShopCount(shopInfoModel);
+			if (branchShopCount == 2)
 			{
 				MessageAlert messageAlert = new MessageAlert(0, "提示", "此功能不支持多店版!");
 				messageAlert.Owner = this;
@@ -121,7 +107,7 @@ namespace DraneTix.Views
 				base.Close();
 				return;
 			}
-			if (num != 1)
+			if (branchShopCount != 1)
 			{
 				MessageAlert messageAlert = new MessageAlert(0, "提示", "此功能仅在总部服务器下可使用！");
 				messageAlert.Owner = this;
@@ -136,7 +122,6 @@ namespace DraneTix.Views
 		/// Returns 0 when the decoded text is empty or "{}", or on any failure such as bad JSON or
 		/// a missing BranchShopCount key, because the catch discards the exception.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private int GetBranchShopCount(sys_shop_reg_info m)
 		{
 			int result = 0;
@@ -158,7 +143,6 @@ namespace DraneTix.Views
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void BtnDownloadRecovery_Click(object sender, RoutedEventArgs e)
 		{
 			if (this.SelectedOSSFileInfo == null)
@@ -190,11 +174,10 @@ namespace DraneTix.Views
 			}
 			this.loadingMask.TextBlockShowText.Text = "下载数据中…";
 			string fileCachePath = Path.Combine(text, this.SelectedOSSFileInfo.FileName + ".zip");
-			OSSClientHelper.DownloadCallBackDelegate oSSCloudDelegate = new OSSClientHelper.DownloadCallBackDelegate(this.OnDownloadProgress);
-			OSSClientHelper.DownloadOSSFile(this.SelectedOSSFileInfo.FileKey, fileCachePath, oSSCloudDelegate);
+			OSSClientHelper.DownloadCallBackDelegate downloadCallBack = new OSSClientHelper.DownloadCallBackDelegate(this.OnDownloadProgress);
+			OSSClientHelper.DownloadOSSFile(this.SelectedOSSFileInfo.FileKey, fileCachePath, downloadCallBack);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void BtnDownload_Click(object sender, RoutedEventArgs e)
 		{
 			if (this.SelectedOSSFileInfo == null)
@@ -210,23 +193,20 @@ namespace DraneTix.Views
 				Filter = "Zip Archieves (.zip)|*.zip",
 				FilterIndex = 1
 			};
-			bool? flag = saveFileDialog.ShowDialog();
-			bool flag2 = false;
 			// The download goes ahead unless the dialog returned exactly false. A null result also
 			// proceeds.
-			if (!(flag.GetValueOrDefault() == flag2 & flag != null))
+			if (saveFileDialog.ShowDialog() != false)
 			{
 				this.loadingMask.Visibility = Visibility.Visible;
 				this.isSaveOnly = true;
 				this.btnDownload.IsEnabled = false;
 				this.btnDownloadRescovery.IsEnabled = false;
 				this.btnResetVersion.IsEnabled = false;
-				OSSClientHelper.DownloadCallBackDelegate oSSCloudDelegate = new OSSClientHelper.DownloadCallBackDelegate(this.OnDownloadProgress);
-				OSSClientHelper.DownloadOSSFile(this.SelectedOSSFileInfo.FileKey, saveFileDialog.FileName, oSSCloudDelegate);
+				OSSClientHelper.DownloadCallBackDelegate downloadCallBack = new OSSClientHelper.DownloadCallBackDelegate(this.OnDownloadProgress);
+				OSSClientHelper.DownloadOSSFile(this.SelectedOSSFileInfo.FileKey, saveFileDialog.FileName, downloadCallBack);
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void BtnResetVersion_Click(object sender, RoutedEventArgs e)
 		{
 			MessageAlert messageAlert = new MessageAlert(1, "提示", "设置当前版本?")
@@ -250,17 +230,17 @@ namespace DraneTix.Views
 			// The local version is made equal to the cloud version before the file is written.
 			// That file is first overwritten on disk and then uploaded.
 			this.dataBackupModel.LocalVersion = this.dataBackupModel.CloudVersion;
-			string value = JsonConvert.SerializeObject(this.dataBackupModel);
+			string json = JsonConvert.SerializeObject(this.dataBackupModel);
 			Directory.CreateDirectory(CloudDataView.GetSoftwareVersionPath());
-			string text = Path.Combine(CloudDataView.GetSoftwareVersionPath(), "BossVersion.json");
+			string versionFile = Path.Combine(CloudDataView.GetSoftwareVersionPath(), "BossVersion.json");
 			// Encoding.Default is the system ANSI code page, not UTF-8. The false argument
 			// truncates any existing file.
-			StreamWriter streamWriter = new StreamWriter(text, false, Encoding.Default);
-			streamWriter.WriteLine(value);
+			StreamWriter streamWriter = new StreamWriter(versionFile, false, Encoding.Default);
+			streamWriter.WriteLine(json);
 			streamWriter.Close();
 			// The connection record and the labels change only after the upload succeeds. If it
 			// fails, the local file has already been rewritten.
-			if (OSSClientHelper.UploadFileToOSS(text, this.ossDataPath))
+			if (OSSClientHelper.UploadFileToOSS(versionFile, this.ossDataPath))
 			{
 				sys_connection connDate = StartupMangerment.GetConnDate();
 				if (connDate != null)
@@ -284,7 +264,6 @@ namespace DraneTix.Views
 			messageAlert2.ShowDialog();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnDownloadProgress(string key, string localFile, decimal progress)
 		{
 			// The progress callback can arrive off the UI thread, so all control access is sent to
@@ -331,16 +310,16 @@ namespace DraneTix.Views
 						Directory.CreateDirectory(text);
 					}
 					SharpZipHelper.UnZip(localFile, text, true);
-					string text2 = "";
+					string dumpFile = "";
 					// Only top-level files are searched, and the first path GetFiles returns is
-					// treated as the dump. An empty folder leaves text2 as "", which File.Exists
+					// treated as the dump. An empty folder leaves dumpFile as "", which File.Exists
 					// rejects.
 					string[] files = Directory.GetFiles(text);
 					if (files != null && files.Length != 0)
 					{
-						text2 = files.FirstOrDefault<string>();
+						dumpFile = files.FirstOrDefault();
 					}
-					if (!File.Exists(text2))
+					if (!File.Exists(dumpFile))
 					{
 						MessageAlert messageAlert2 = new MessageAlert(0, "提示", "从云端下载的数据包中没有找到数据文件!");
 						messageAlert2.Owner = this;
@@ -352,12 +331,11 @@ namespace DraneTix.Views
 					// result reaches this window. It is a single static slot, and each restore
 					// replaces the previous handler; OnRestoreCompleted clears it.
 					MySqlDataBaseHelper.RevertDBCallBackHandle = new MySqlDataBaseHelper.RevertCallBackDelegate(this.OnRestoreCompleted);
-					MySqlDataBaseHelper.ExecRestoreDB(text2);
+					MySqlDataBaseHelper.ExecRestoreDB(dumpFile);
 				}
 			}));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnRestoreCompleted(bool success)
 		{
 			// The handler is cleared, so the static slot keeps no closed window.
@@ -385,10 +363,9 @@ namespace DraneTix.Views
 				{
 					Owner = this
 				}.ShowDialog();
-			}), new object[0]);
+			}));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static string GetSoftwareVersionPath()
 		{
 			// This is the default folder for any SoftVersionType not listed in the switch.
@@ -419,12 +396,10 @@ namespace DraneTix.Views
 
 		public ObservableCollection<OSSFileInfo> OSSFileInfos
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.ossFileInfos;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				this.ossFileInfos = value;
