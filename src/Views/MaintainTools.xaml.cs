@@ -111,8 +111,7 @@ namespace DraneTix.Views
             window.WindowTitle = window.Title = "基础密码";
             window.ShowDelete = false;
             window.ShowDialog();
-            bool oldPwdStatus = window.hasVerificationPwd;
-            if (oldPwdStatus)
+            if (window.hasVerificationPwd)
             {
                 MessageAlert msgWindow = new MessageAlert(1, "提示", "您确定要初始基础密码吗？") { Owner = this };
                 msgWindow.ShowDialog();
@@ -140,8 +139,7 @@ namespace DraneTix.Views
             window.Owner = this;
             window.WindowTitle = window.Title = "初始化数据库";
             window.ShowDialog();
-            bool oldPwdStatus = window.hasVerificationPwd;
-            if (oldPwdStatus)
+            if (window.hasVerificationPwd)
             {
                 MessageAlert msgWindow = new MessageAlert(1, "提示", "您确定要初始化数据库吗？") { Owner = this };
                 msgWindow.ShowDialog();
@@ -214,8 +212,7 @@ namespace DraneTix.Views
             window.Owner = this;
             window.WindowTitle = window.Title = "数据初始化";
             window.ShowDialog();
-            bool oldPwdStatus = window.hasVerificationPwd;
-            if (oldPwdStatus)
+            if (window.hasVerificationPwd)
             {
                 MessageAlert msgWindow = new MessageAlert(1, "提示", "您确定要恢复出厂设置？") { Owner = this };
                 msgWindow.ShowDialog();
@@ -288,8 +285,8 @@ namespace DraneTix.Views
             window.ShowDialog();
             if (window.hasVerificationPwd)
             {
-                Window cardPrintWindow = new QueryEditView() { Owner = this };
-                cardPrintWindow.ShowDialog();
+                Window queryWindow = new QueryEditView() { Owner = this };
+                queryWindow.ShowDialog();
             }
         }
 
@@ -302,8 +299,7 @@ namespace DraneTix.Views
             window.Owner = this;
             window.WindowTitle = window.Title = "软件Demo版";
             window.ShowDialog();
-            bool oldPwdStatus = window.hasVerificationPwd;
-            if (oldPwdStatus)
+            if (window.hasVerificationPwd)
             {
                 MessageAlert msgWindow = new MessageAlert(1, "提示", "您确定要开启软件Demo版？") { Owner = this };
                 msgWindow.ShowDialog();
@@ -315,7 +311,7 @@ namespace DraneTix.Views
                     {
                         // The update runs asynchronously, so the success message appears before
                         // the update has finished.
-                        new System.Windows.Forms.MethodInvoker(MakeDemovDataBase).BeginInvoke(null, null);
+                        new System.Windows.Forms.MethodInvoker(MakeDemoDataBase).BeginInvoke(null, null);
 
                         Window msg = new MessageAlert(0, "提示", "软件Demo版开启成功");
                         msg.Owner = this;
@@ -325,7 +321,7 @@ namespace DraneTix.Views
             }
         }
 
-        private void MakeDemovDataBase()
+        private void MakeDemoDataBase()
         {
             Task.Factory.StartNew(() =>
             {
@@ -397,44 +393,44 @@ namespace DraneTix.Views
         private void btnShopInfo_Click(object sender, RoutedEventArgs e)
         {
            #region 商家信息
-            var nmsg = ZenrarenDatabaseEntityFunction.BLL.SystemManagement.SoftShopManagement.Instance.GetShopInfoModel();
+            var shopInfo = ZenrarenDatabaseEntityFunction.BLL.SystemManagement.SoftShopManagement.Instance.GetShopInfoModel();
             // A missing record and an empty registration code lead to the same message, before any
             // decoding is attempted.
-            if (nmsg == null || string.IsNullOrEmpty(nmsg.v_reg_code))
+            if (shopInfo == null || string.IsNullOrEmpty(shopInfo.v_reg_code))
             {
-                Window ttsg = new MessageAlert(0, "提示", "当前商家未激活，请激活后进入！");
-                ttsg.Owner = this;
-                ttsg.ShowDialog();
+                Window msg = new MessageAlert(0, "提示", "当前商家未激活，请激活后进入！");
+                msg.Owner = this;
+                msg.ShowDialog();
                 return;
             }
             //解析信息
-            string str = ZENRARENCommonFunction.Common.CEncoder.Decode(nmsg.v_reg_code);
+            string str = ZENRARENCommonFunction.Common.CEncoder.Decode(shopInfo.v_reg_code);
             if (str == "null")
             {
 
-                Window tsg = new MessageAlert(0, "提示", "当前商家未激活，请激活后进入！");
-                tsg.Owner = this;
-                tsg.ShowDialog();
+                Window msg = new MessageAlert(0, "提示", "当前商家未激活，请激活后进入！");
+                msg.Owner = this;
+                msg.ShowDialog();
                 return;
             }
-            var wmodeResModel = Newtonsoft.Json.JsonConvert.DeserializeObject<ZenrarenMemProLocalServerLib.Model.GetShopInfoResModel>(str);
-            if (wmodeResModel == null)
+            var resModel = Newtonsoft.Json.JsonConvert.DeserializeObject<ZenrarenMemProLocalServerLib.Model.GetShopInfoResModel>(str);
+            if (resModel == null)
             {
                 return;
             }
 
             // The backup flag is set as soon as openBak is "1", before the password check. It
             // stays set even if the password is then refused.
-            if (wmodeResModel.openBak == "1")//是否开启数据备份
+            if (resModel.openBak == "1")//是否开启数据备份
             {
                 DraneTix.Modules.StaticVariables.PublicVariables.IsNeedDataCloudBackup = true;
                
             }
             else
             {
-                Window nssg = new MessageAlert(0, "提示", "当前商家未开启数据备份功能，请开启后进入！");
-                nssg.Owner = this;
-                nssg.ShowDialog();
+                Window msg = new MessageAlert(0, "提示", "当前商家未开启数据备份功能，请开启后进入！");
+                msg.Owner = this;
+                msg.ShowDialog();
                 return;
             }
             #endregion
@@ -444,8 +440,7 @@ namespace DraneTix.Views
             window.ShowDialog();
           
 
-            bool oldPwdStatus = window.hasVerificationPwd;
-            if (oldPwdStatus)
+            if (window.hasVerificationPwd)
             {
                 Window msg = new CloudDataView() { Owner = this};
                 msg.ShowDialog();
@@ -515,8 +510,7 @@ namespace DraneTix.Views
             window.WindowTitle = window.Title = "批量数据传输";
             window.ShowDelete = false;
             window.ShowDialog();
-            bool oldPwdStatus = window.hasVerificationPwd;
-            if (oldPwdStatus)
+            if (window.hasVerificationPwd)
             {
               
 
@@ -559,8 +553,7 @@ namespace DraneTix.Views
             window.Owner = this;
             window.WindowTitle = window.Title = "数据修复";
             window.ShowDialog();
-            bool oldPwdStatus = window.hasVerificationPwd;
-            if (oldPwdStatus)
+            if (window.hasVerificationPwd)
             {
           
                 Window msg = new DraneTix.Views.RepairView.RepaieDataView() { Owner = this};
@@ -578,8 +571,7 @@ namespace DraneTix.Views
             window.Owner = this;
             window.WindowTitle = window.Title = "数据同步设置";
             window.ShowDialog();
-            bool oldPwdStatus = window.hasVerificationPwd;
-            if (oldPwdStatus)
+            if (window.hasVerificationPwd)
             {
                 Window msg = new SyncSettingView() { Owner = this };
                 msg.ShowDialog();
