@@ -48,7 +48,7 @@ namespace DraneTix.Views
                 // (executeOnlyOnce is false), so every signal from another launch brings this
                 // window back.
                 ThreadPool.RegisterWaitForSingleObject(SingleInstance.LocalServiceProgramStarted,
-                    SetMunuStatus,
+                    OnSecondInstanceStarted,
                     null, -1, false);
                 _LogTxb = LogWindow.txbLog;
                 ConsoleRedir();
@@ -58,8 +58,8 @@ namespace DraneTix.Views
                 LogHelper.WriteInfoLog(typeof(MainWindow).FullName,"清空缓存文件");
                 // Cleanup runs asynchronously through BeginInvoke so deleting files does not hold
                 // up startup; its own catch logs failures.
-                System.Windows.Forms.MethodInvoker _TrafficDataLight = ClearTmpFolder;
-                _TrafficDataLight.BeginInvoke(null, null);
+                System.Windows.Forms.MethodInvoker _ClearTmpFolder = ClearTmpFolder;
+                _ClearTmpFolder.BeginInvoke(null, null);
             }
             catch (Exception)
             {
@@ -83,17 +83,17 @@ namespace DraneTix.Views
         /// <summary>
         ///     最小化执行操作
         /// </summary>
-        private void SetMunuStatus(object arg1, bool arg2)
+        private void OnSecondInstanceStarted(object arg1, bool arg2)
         {
             // Runs on a thread-pool thread, so the UI work has to be marshalled to the dispatcher.
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(LockUIObj));
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(BringWindowForward));
         }
 
         /// <summary>
         /// Brings forward the settings window once it exists, otherwise this window; a collapsed
         /// window is left hidden, but a minimized main window is still restored first.
         /// </summary>
-        private void LockUIObj()
+        private void BringWindowForward()
         {
             Window _ActiveWindow;
             if (_MySqlSettings == null)
@@ -166,7 +166,7 @@ namespace DraneTix.Views
                         // including when the host was already running.
                         LogHelper.WriteInfoLog(typeof(MainWindow).FullName,"申请检测进程");
                         var _Path = Assembly.GetExecutingAssembly().Location;
-                        var _ThreadPara = new ThreadPara { Tpg = _Path };
+                        var _ThreadPara = new ThreadPara { ExePath = _Path };
                         var _ThreadStart = new Thread(_ThreadPara.ThreadFunction);
                         _ThreadStart.Start();
                         break;
@@ -344,7 +344,7 @@ namespace DraneTix.Views
         /// </summary>
         private async void CheckDbStatus()
         {
-            await CheckDBSTatus();
+            await CheckDbStatusTask();
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace DraneTix.Views
         /// running. The loop only ends on success; after 150 failed tries (about 150 seconds) the
         /// label turns to abnormal but polling goes on.
         /// </summary>
-        private async Task CheckDBSTatus()
+        private async Task CheckDbStatusTask()
         {
             var _indx = 0;
             while (true)
@@ -624,11 +624,11 @@ namespace DraneTix.Views
         /// </summary>
         private sealed class ThreadPara
         {
-            public string Tpg;
+            public string ExePath;
 
             public void ThreadFunction()
             {
-                ApplicationHelper.CheckMonitorServerHost(Tpg);
+                ApplicationHelper.CheckMonitorServerHost(ExePath);
             }
         }
 
