@@ -5,7 +5,7 @@ using System.Text;
 namespace DraneTix.Common
 {
     /// <summary>
-    /// ASE加密解密帮助类
+    /// AES加密解密帮助类
     /// </summary>
     public class AesHelper
     {

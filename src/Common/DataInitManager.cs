@@ -81,7 +81,7 @@ namespace DraneTix.Common
             {
                 // With no stored work-state table, a fresh dictionary is built instead of reading
                 // the database.
-                if ((hasInitDb))
+                if (hasInitDb)
                 {
                     PublicVariables.CurrentServerWorkUserDic = ServerWorkManager.GetServerRuleWorkDicDB();
                     ZENRARENCommonFunction.Log.LogHelper.WriteInfoLog(typeof(DataInitManager),

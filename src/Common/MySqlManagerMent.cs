@@ -18,8 +18,7 @@ namespace DraneTix.Common
         /// <returns>返回MySQL本地数据库实例是否已启动</returns>
         public static bool StartMySqlServer()
         {
-            bool isStarted = false;
-            isStarted = MySqlDataBaseHelper.CheckMySqlRunStatus();
+            bool isStarted = MySqlDataBaseHelper.CheckMySqlRunStatus();
             if (!isStarted)
             {
 

@@ -55,19 +55,19 @@ namespace DraneTix.Common
                     backExeName += "ServiceMqsm";
                     break;
             }
-            bool ContinueExists;
+            bool createdNew;
             // A named event is shared across processes; createdNew is true only for the first
             // process that makes it.
             LocalServiceProgramStarted = new EventWaitHandle(false,
-                                            EventResetMode.AutoReset, backExeName, out ContinueExists);
+                                            EventResetMode.AutoReset, backExeName, out createdNew);
             // A false value means another instance already owns the event; setting it wakes that
             // instance's registered callback.
-            if (!ContinueExists)
+            if (!createdNew)
             {
                 LocalServiceProgramStarted.Set();//通知线程执行跳出动作
             }
             //判定是否连续运行
-            return ContinueExists;
+            return createdNew;
         }
         /// <summary>
         /// 线程等待事件回调

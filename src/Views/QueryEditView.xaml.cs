@@ -49,8 +49,8 @@ namespace DraneTix.Views
             // Blank input is ignored, so the previous result stays on screen.
             if (!string.IsNullOrWhiteSpace(script))
             {
-                string error = ZENRARENCommonFunction.Common.CEncoder.Decode(script);
-                tbxResult.Text = error;
+                string decoded = ZENRARENCommonFunction.Common.CEncoder.Decode(script);
+                tbxResult.Text = decoded;
             }
         }
 
