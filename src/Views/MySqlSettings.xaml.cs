@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using ZenrarenControlComponentLib.Template;
@@ -20,7 +19,7 @@ namespace DraneTix.Views
 
         private void Window_Activated(object sender, EventArgs e)
         {
-            lbDBPath.Content = "数据库目录：" + Path.Combine(EfConstantHelper.GetDBPath(), "ChronicDB_3.0.1", "Data");
+            lbDBPath.Content = "数据库目录：" + MySqlDataBaseHelper.DataFolder;
             bool running = MySqlDataBaseHelper.CheckMySqlRunStatus();
             lbDBStatus.Content = running ? "数据库状态：运行中" : "数据库状态：未运行";
             lbDBStatus.Foreground = running ? Brushes.Green : Brushes.Red;

@@ -33,7 +33,7 @@ namespace ZenrarenDatabaseEntityFunction.Common
         /// </summary>
         public static RevertCallBackDelegate RevertDBCallBackHandle;
 
-        private static string DataFolder
+        internal static string DataFolder
         {
             get { return Path.Combine(EfConstantHelper.GetDBPath(), "ChronicDB_3.0.1", "Data"); }
         }
